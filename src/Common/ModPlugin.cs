@@ -46,7 +46,7 @@ namespace SulfurMods.Common
         private static readonly HashSet<string> warned = new HashSet<string>();
 
         /// <summary>Patches one method by name; passing null for a position skips that position.</summary>
-        internal static bool Patch(Type host, Type type, string method, Type[] args,
+        internal static bool Patch(Type host, Type type, string method, Type[] args = null,
             string prefix = null, string postfix = null, string finalizer = null, int priority = -1)
         {
             // Resolves a patch method on host by name; a priority below zero leaves Harmony's

@@ -14,6 +14,7 @@ using PerfectRandom.Sulfur.Core.World;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using SulfurMods.Common;
 using UnityEngine;
 using Object = UnityEngine.Object;
 using Rarity = SulfurMods.Common.Rarity;
@@ -87,6 +88,7 @@ namespace SulfurMods.LootTiers
             tier = Rarity.TierOf(p.ItemSO, p.inventoryData);
             color = Rarity.ColorOf(tier);
             strength = Plugin.HaloStrength.Value;
+            if (tier == 0) strength *= Plugin.HaloGrayStrength.Value; // gray items' tall halo only
             tierLevel = TierLevel(tier, color);
 
             // The duplicate is parented to this item and copies the source's local placement, so
@@ -198,6 +200,8 @@ namespace SulfurMods.LootTiers
                 active = true; // keep watching in case it's turned on again
                 return;
             }
+            // Turned on again after a toggle off: the copy and its light show as on a new spawn.
+            if (!copy.activeSelf) Configure(pickup);
             // The game's own halo is hidden; only our copy should show.
             if (pickup.effectAnimator != null && pickup.effectAnimator.gameObject.activeSelf)
                 pickup.effectAnimator.gameObject.SetActive(false);
