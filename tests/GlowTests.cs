@@ -82,7 +82,6 @@ public class GlowTests
             c.SetLoot(loot);
             return c;
         }
-        Color rare = Rarity.ColorOf(2);
         Container chest = Chest(Host.Item(ItemQuality.Rare, 1500)), money = Chest(Host.Item(ItemQuality.Rare, 1500, new CurrencySO())),
             opened = Chest(Host.Item(ItemQuality.Rare, 1500)), untouched = Chest(null);
         Plugin.HaloEnabled.Value = false;
@@ -93,6 +92,7 @@ public class GlowTests
         Assert.False(opened.OnInteract());
         Time.RunFrame(0.1f);
 
+        Color rare = Rarity.ColorOf(2);
         Assert.Equal(rare, Host.Part<ParticleSystem>(chest).main.startColor.color);
         // The game's glow (1, 0.8, 0.45, 0.9) keeps its brightness and alpha in the Rare hue.
         Host.Near(new Color(rare.r, rare.g, rare.b, 0.9f), Host.Shown(Host.Part<MeshRenderer>(chest), "_Color"));
