@@ -117,6 +117,7 @@ namespace SulfurMods.LootTiers
             ps = p;
             light = r;
             until = Time.time + 6f;
+            enabled = true; // a repeat interaction after the window repaints again
             if (ps != null)
             {
                 var main = ps.main;
@@ -129,8 +130,8 @@ namespace SulfurMods.LootTiers
 
         private void LateUpdate()
         {
-            // After the window the component disables itself, so LateUpdate stops running; the
-            // light keeps the last property block written to it.
+            // After the window the component disables itself, so LateUpdate stops running until the
+            // next Setup; the light keeps the last property block written to it.
             if (Time.time > until)
             {
                 enabled = false;
