@@ -38,11 +38,11 @@ var coins = new CurrencySO { id = nextId++, name = "Coins", LootType = ItemType.
 new GameObject("Game").AddComponent<AsyncAssetLoading>().itemDatabase.GetRawList()
     .AddRange(new[] { knife, pistol, rifle, vest, helmet, crown, ruby, medkit, prototype, coins });
 
-Console.WriteLine("== J1: the loader creates the plug-in");
+Console.WriteLine("== The loader creates the plug-in");
 new GameObject("BepInEx_Manager").AddComponent<Plugin>();
 Console.WriteLine("settings file: " + Path.Combine(Paths.ConfigPath, "local.sulfur.loottiers.cfg"));
 
-Console.WriteLine("\n== J2: item tiers");
+Console.WriteLine("\n== Item tiers");
 string Tier(int t) => $"{Rarity.Names[t]} #{ColorUtility.ToHtmlStringRGB(Rarity.ColorOf(t))}";
 foreach (ItemDefinition d in new[] { knife, pistol, rifle, vest, crown })
     Console.WriteLine($"  {d.name,-15} quality {d.itemQuality,-9} price {d.basePrice,5} -> {Tier(Rarity.TierOf(d))}");
@@ -59,7 +59,7 @@ Color Shown(Renderer r, string property)
     return block.HasColor(id) ? block.GetColor(id) : r.sharedMaterial.GetColor(id);
 }
 
-Console.WriteLine("\n== J3: ground glow, one pickup per tier, money and an auto-pickup, after 6 s of frames");
+Console.WriteLine("\n== Ground glow, one pickup per tier, money and an auto-pickup, after 6 s of frames");
 Pickup[] pickups = new[] { knife, pistol, rifle, vest, crown, coins, medkit }.Select(d =>
 {
     var p = new GameObject(d.name).AddComponent<Pickup>();
@@ -88,7 +88,7 @@ Time.RunFrame(0.1f);
 Console.WriteLine($"  Ground glow on again: {pickups.Count(p => Copy(p)?.activeSelf == true)} copies shown, " +
     $"{pickups.Count(p => Part<Light>(p)?.enabled == true)} lights on");
 
-Console.WriteLine("\n== J4: chest glow");
+Console.WriteLine("\n== Chest glow");
 var epicChest = new GameObject("Epic chest").AddComponent<Container>();
 epicChest.SetLoot(vest);
 var moneyChest = new GameObject("Money chest").AddComponent<Container>();
@@ -100,7 +100,7 @@ foreach (Container c in new[] { epicChest, moneyChest })
 for (int i = 0; i < 60; i++) Time.RunFrame(0.1f);
 Console.WriteLine($"  after 7 s the Epic chest's tint is {(epicChest.GetComponent<ChestTint>().enabled ? "still on" : "switched off")}");
 
-Console.WriteLine("\n== J5: inventory slot colours");
+Console.WriteLine("\n== Inventory slot colours");
 var backpackSlot = new GameObject("Backpack slot").AddComponent<GridSlotVisual>();
 backpackSlot.Bind(new GridSlot { ItemInSlot = new InventoryItem { itemDefinition = rifle } });
 var emptySlot = new GameObject("Empty slot").AddComponent<GridSlotVisual>();
@@ -115,7 +115,7 @@ Console.WriteLine($"  backpack, {rifle.name} ({Rarity.Names[Rarity.TierOf(rifle)
 Console.WriteLine($"  gear, {helmet.name} with a {ruby.name} ({Rarity.Names[Rarity.TierOf(gemmedHelmet)]}): {Part<Image>(gearSlot).color}");
 Console.WriteLine($"  backpack, empty: {Part<Image>(emptySlot).color}");
 
-Console.WriteLine("\n== J6: tier in the item tooltip");
+Console.WriteLine("\n== Tier in the item tooltip");
 var tooltip = new GameObject("Tooltip").AddComponent<Tooltip>();
 foreach (InventoryItem item in new[] { new InventoryItem { itemDefinition = rifle }, gemmedHelmet, gemmedHelmet })
 {
