@@ -289,7 +289,6 @@ namespace SulfurMods.LootTiers
                                  Mathf.Clamp01(i.a * alphaScale));
             }
 
-            float tl = tierLevel;
             float halo = Mathf.Clamp01(strength);
             float floor = Plugin.HaloFloor.Value;
             foreach (var srp in sprites)
@@ -302,7 +301,7 @@ namespace SulfurMods.LootTiers
                 // output, so 0.5 is used again and the sprite stays at 0.72 instead of climbing to
                 // 1.
                 var intended = lastSprite.TryGetValue(sr, out var last) && Same(cur, last.Item1) ? last.Item2 : cur;
-                var rgb = Re(intended, 1f, floor * tl);
+                var rgb = Re(intended, 1f, floor * tierLevel);
                 sr.color = rgb;
                 lastSprite[sr] = (rgb, intended);
             }
@@ -320,13 +319,13 @@ namespace SulfurMods.LootTiers
                 var main = ps.main;
                 if (orig.mode == ParticleSystemGradientMode.TwoColors)
                     main.startColor = new ParticleSystem.MinMaxGradient(
-                        Re(orig.colorMin, 1f, halo * tl), Re(orig.colorMax, 1f, halo * tl));
+                        Re(orig.colorMin, 1f, halo * tierLevel), Re(orig.colorMax, 1f, halo * tierLevel));
                 else
                 {
                     // Gradient and curve modes hold no single color, so white is used. The result
                     // is the plain tier color, with alpha equal to halo times tier level.
                     var src = orig.mode == ParticleSystemGradientMode.Color ? orig.color : Color.white;
-                    main.startColor = new ParticleSystem.MinMaxGradient(Re(src, 1f, halo * tl));
+                    main.startColor = new ParticleSystem.MinMaxGradient(Re(src, 1f, halo * tierLevel));
                 }
             }
 
@@ -353,7 +352,7 @@ namespace SulfurMods.LootTiers
                     // The RGB scale runs from 0.89 at tier level 0.45 up to 1 at tier level 1, so
                     // low tiers lose little hue brightness while their alpha falls with halo times
                     // tier level.
-                    Color rgb = Re(intended, 0.8f + 0.2f * tl, halo * tl);
+                    Color rgb = Re(intended, 0.8f + 0.2f * tierLevel, halo * tierLevel);
                     mpb.SetColor(id, rgb);
                     lastMat[key] = (rgb, intended);
                 }
