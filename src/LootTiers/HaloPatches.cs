@@ -145,7 +145,7 @@ namespace SulfurMods.LootTiers
         /// from the tier color. Example: input (0.2, 0.5, 1.0, 0.8) with tier color (1, 0.5, 0)
         /// gives (1, 0.5, 0, 0.8).
         /// </summary>
-        private Color Re(Color c)
+        private Color Recolor(Color c)
         {
             float strongest = Mathf.Max(c.r, Mathf.Max(c.g, c.b));
             return new Color(color.r * strongest, color.g * strongest, color.b * strongest, c.a);
@@ -174,12 +174,12 @@ namespace SulfurMods.LootTiers
                 // already in tier color? leave it
                 bool offTone = !Mathf.Approximately(c.r * color.g, c.g * color.r) ||
                                !Mathf.Approximately(c.g * color.b, c.b * color.g);
-                // Rewriting colors that are already in tone would dim them every frame, because Re
-                // multiplies by the tier color again. With tier color (0.8, 0.4, 0), the color
+                // Rewriting colors that are already in tone would dim them every frame, because
+                // Recolor multiplies by the tier color again. With tier color (0.8, 0.4, 0), the color
                 // (0.8, 0.4, 0) would become (0.64, 0.32, 0), then (0.512, 0.256, 0). The
                 // cross-product test treats any scalar multiple of the tier color as in tone,
                 // black included.
-                if (offTone) mpb.SetColor(id, Re(c));
+                if (offTone) mpb.SetColor(id, Recolor(c));
             }
             light.SetPropertyBlock(mpb);
             // Empties the shared block before the next chest uses it.

@@ -278,15 +278,15 @@ namespace SulfurMods.LootTiers
         private void Paint()
         {
             // The given color's brightness in the tier color, with scaled rgb and alpha.
-            Color Re(Color i, float rgbScale, float alphaScale)
+            Color Recolor(Color source, float rgbScale, float alphaScale)
             {
                 // Example: source (0.5, 1, 0.5, 0.5), tier color (0, 0.4, 1), rgbScale 1 and
                 // alphaScale 1.44 give (0, 0.4, 1, 0.72).
-                float strongest = Mathf.Max(i.r, Mathf.Max(i.g, i.b));
+                float strongest = Mathf.Max(source.r, Mathf.Max(source.g, source.b));
                 return new Color(color.r * strongest * rgbScale,
                                  color.g * strongest * rgbScale,
                                  color.b * strongest * rgbScale,
-                                 Mathf.Clamp01(i.a * alphaScale));
+                                 Mathf.Clamp01(source.a * alphaScale));
             }
 
             float halo = Mathf.Clamp01(strength);
@@ -301,7 +301,7 @@ namespace SulfurMods.LootTiers
                 // output, so 0.5 is used again and the sprite stays at 0.72 instead of climbing to
                 // 1.
                 var intended = lastSprite.TryGetValue(sr, out var last) && Same(cur, last.Item1) ? last.Item2 : cur;
-                var rgb = Re(intended, 1f, floor * tierLevel);
+                var rgb = Recolor(intended, 1f, floor * tierLevel);
                 sr.color = rgb;
                 lastSprite[sr] = (rgb, intended);
             }
@@ -319,13 +319,13 @@ namespace SulfurMods.LootTiers
                 var main = ps.main;
                 if (orig.mode == ParticleSystemGradientMode.TwoColors)
                     main.startColor = new ParticleSystem.MinMaxGradient(
-                        Re(orig.colorMin, 1f, halo * tierLevel), Re(orig.colorMax, 1f, halo * tierLevel));
+                        Recolor(orig.colorMin, 1f, halo * tierLevel), Recolor(orig.colorMax, 1f, halo * tierLevel));
                 else
                 {
                     // Gradient and curve modes hold no single color, so white is used. The result
                     // is the plain tier color, with alpha equal to halo times tier level.
                     var src = orig.mode == ParticleSystemGradientMode.Color ? orig.color : Color.white;
-                    main.startColor = new ParticleSystem.MinMaxGradient(Re(src, 1f, halo * tierLevel));
+                    main.startColor = new ParticleSystem.MinMaxGradient(Recolor(src, 1f, halo * tierLevel));
                 }
             }
 
@@ -352,7 +352,7 @@ namespace SulfurMods.LootTiers
                     // The RGB scale runs from 0.89 at tier level 0.45 up to 1 at tier level 1, so
                     // low tiers lose little hue brightness while their alpha falls with halo times
                     // tier level.
-                    Color rgb = Re(intended, 0.8f + 0.2f * tierLevel, halo * tierLevel);
+                    Color rgb = Recolor(intended, 0.8f + 0.2f * tierLevel, halo * tierLevel);
                     mpb.SetColor(id, rgb);
                     lastMat[key] = (rgb, intended);
                 }
