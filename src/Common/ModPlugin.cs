@@ -51,10 +51,10 @@ namespace SulfurMods.Common
         {
             // Resolves a patch method on host by name; a priority below zero leaves Harmony's
             // default ordering in place.
-            HarmonyMethod M(string i)
+            HarmonyMethod PatchMethod(string name)
             {
-                if (i == null) return null;
-                HarmonyMethod p = new HarmonyMethod(AccessTools.Method(host, i));
+                if (name == null) return null;
+                HarmonyMethod p = new HarmonyMethod(AccessTools.Method(host, name));
                 if (priority >= 0) p.priority = priority;
                 return p;
             }
@@ -69,7 +69,7 @@ namespace SulfurMods.Common
                     ? AccessTools.Method(type, method)
                     : AccessTools.Method(type, method, args);
                 if (original == null) throw new Exception("method not found");
-                Harmony.Patch(original, M(prefix), M(postfix), null, M(finalizer));
+                Harmony.Patch(original, PatchMethod(prefix), PatchMethod(postfix), null, PatchMethod(finalizer));
                 Log.LogInfo("[patch ok] " + target);
                 return true;
             }
