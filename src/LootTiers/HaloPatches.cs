@@ -175,8 +175,8 @@ namespace SulfurMods.LootTiers
                 bool offTone = !Mathf.Approximately(c.r * color.g, c.g * color.r) ||
                                !Mathf.Approximately(c.g * color.b, c.b * color.g);
                 // Rewriting colors that are already in tone would dim them every frame, because
-                // Recolor multiplies by the tier color again. With tier color (0.8, 0.4, 0), the color
-                // (0.8, 0.4, 0) would become (0.64, 0.32, 0), then (0.512, 0.256, 0). The
+                // Recolor multiplies by the tier color again. With tier color (0.8, 0.4, 0), the
+                // color (0.8, 0.4, 0) would become (0.64, 0.32, 0), then (0.512, 0.256, 0). The
                 // cross-product test treats any scalar multiple of the tier color as in tone,
                 // black included.
                 if (offTone) mpb.SetColor(id, Recolor(c));
